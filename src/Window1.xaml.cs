@@ -1014,6 +1014,7 @@ namespace ActionRunner
 
         private void LogError(Exception exception)
         {
+            File.AppendAllText(recoveryDirectory + "\\ActionRunner.log", DateTime.Now + " " + exception + Environment.NewLine);
         }
 
         /// <summary>
