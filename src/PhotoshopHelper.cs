@@ -21,6 +21,7 @@ namespace ActionRunner
             // every later descriptor and reference call.
             gKeyNumberOfChildren = CharIDToTypeID("NmbC");
             gClassActionSet = CharIDToTypeID("ASet");
+            gClassAction = CharIDToTypeID("Actn");
             gKeyName = CharIDToTypeID("Nm  ");
         }
 
@@ -30,6 +31,7 @@ namespace ActionRunner
 
         private const string GetInteger = "GetInteger";
         private int gClassActionSet;
+        private int gClassAction;
         private int gKeyName;
         private int gKeyNumberOfChildren;
         /// <summary>
@@ -219,7 +221,7 @@ namespace ActionRunner
                 Object nestedActionReference = ActionReference();
                 // The action's index goes in before its set's index, so the reference addresses
                 // action i within that set.
-                PutIndex(nestedActionReference, i);
+                Call(nestedActionReference, "PutIndex", gClassAction, i);
                 PutIndex(nestedActionReference, nameIndex);
                 actionDescriptor = Call(Photoshop, "ExecuteActionGet", nestedActionReference);
                 actions.Add(GetString(actionDescriptor));
