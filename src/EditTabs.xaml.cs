@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -92,8 +93,9 @@ namespace ActionRunner
 
             actionRunnerEntities.SaveChanges();
             // Reloading rebuilds the grid from the database in Order order, so it shows what was
-            // stored.
-            LoadTabs();
+            // stored. It runs once the grid has ended the edit, as the source can't be replaced
+            // during it.
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new LoadTabsDelegate(LoadTabs));
 
         }
 
@@ -147,9 +149,9 @@ namespace ActionRunner
                     MessageBox.Show("This is an imported Tab. Imported tabs cannot be modified, however they can be hidden.");
                 }
             }
-            catch
+            catch (Exception exception)
             {
-                MessageBox.Show("A Tab is not selected. Please select a Tab to reset.");
+                MessageBox.Show(dataGrid.SelectedItem is Tab ? exception.Message : "A Tab is not selected. Please select a Tab to reset.");
             }
         }
     }

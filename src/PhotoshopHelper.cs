@@ -92,12 +92,20 @@ namespace ActionRunner
         }
 
         /// <summary>
-        /// Any failure from the target member surfaces as an exception from InvokeMember; callers
-        /// decide which exceptions to catch.
+        /// Any failure from the target member surfaces as an exception; a COM error, which
+        /// InvokeMember wraps in a TargetInvocationException, is handed on as the COMException
+        /// itself. Callers decide which exceptions to catch.
         /// </summary>
         private Object Invoke(Object target, String member, BindingFlags flag, params Object[] args)
         {
-            return target.GetType().InvokeMember(member, flag, null, target, args);
+            try
+            {
+                return target.GetType().InvokeMember(member, flag, null, target, args);
+            }
+            catch (TargetInvocationException exception) when (exception.InnerException is COMException)
+            {
+                throw exception.InnerException;
+            }
         }
 
         #endregion

@@ -44,7 +44,7 @@ namespace ActionRunner
         private bool cancelRun = false;
         PhotoshopHelper psHelper;
         NamingHelper namingHelper;
-        string fileExtensions = ".jpg.jpeg.psd.png.gif.ai.eps.svg.3fr.arw.srf.sr2.bay.crw.cr2.cap.tif.iiq.eip.dcs.dcr.drf.k25.kdc.tif.dng.erf.fff.mef.mos.mrw.nef.nrw.orf.ptx.pef.pxn.R3D.raf.raw.rw2.raw.rwl.dng.rwz.x3f.arw";
+        string fileExtensions = ".jpg.jpeg.psd.png.gif.ai.eps.svg.3fr.arw.srf.sr2.bay.crw.cr2.cap.tif.iiq.eip.dcs.dcr.drf.k25.kdc.tif.dng.erf.fff.mef.mos.mrw.nef.nrw.orf.ptx.pef.pxn.r3d.raf.raw.rw2.raw.rwl.dng.rwz.x3f.arw";
         ActionRunnerEntities actionRunnerEntities = new ActionRunnerEntities();
         private int currentTabIndex = 1;
         private int maxTabIndex = 0;
@@ -196,8 +196,8 @@ namespace ActionRunner
         /// </summary>
         private void LoadTabs()
         {
-            // Tab layout: index 0 is "<<", indexes 1 to 3 hold up to three action tabs, index 4 is
-            // ">>". A count of 5 means the scrollers already exist and only the middle tabs are
+            // Tab layout: index 0 is "<<", indexes 1 to 3 hold up to three action tabs, and ">>"
+            // follows them (index 4 with three). A count of 5 means the scrollers already exist and only the middle tabs are
             // replaced.
             int itemsLoaded = actionTabControl.Items.Count;
             int tabCount = 0;
@@ -253,7 +253,7 @@ namespace ActionRunner
                     AllowDrop = false
                 };
                 next.MouseLeftButtonUp += scroller_Next;
-                actionTabControl.Items.Insert(4, next);
+                actionTabControl.Items.Add(next);
             }
             // Indexes 0 and 4 are the scroller tabs, so the selection is moved onto the nearest
             // action tab.
@@ -493,8 +493,7 @@ namespace ActionRunner
         private void LoadQueue()
         {
             // The sort runs in memory after ToList: items not auto-open come first, stop steps
-            // after plain actions within each group. Run_Click must use the same order, because
-            // CompleteQueue removes the first list item after each run.
+            // after plain actions within each group. Run_Click runs the queue in the same order.
             var queues = (from q in actionRunnerEntities.Queues
                           join b in actionRunnerEntities.Buttons
                           on q.ButtonID equals (decimal)b.ButtonID
@@ -573,11 +572,13 @@ namespace ActionRunner
                         var destinationImage = actionIconDirectory + actionSelected.ButtonID + fileInfo.Extension;
                         
                             // File.Copy without overwrite throws if the target exists, so any old
-                            // icon with the same extension is removed first.
+                            // icon with the same extension is removed first, and one with the other
+                            // extension too, as a .png icon wins over a .jpg on reload.
                             if (File.Exists(destinationImage))
                             {
                                 File.Delete(destinationImage);
                             }
+                            File.Delete(actionIconDirectory + actionSelected.ButtonID + (fileInfo.Extension.ToLower() == ".jpg" ? ".png" : ".jpg"));
                             File.Copy(selectedImage, destinationImage);
                         
                         
@@ -678,6 +679,7 @@ namespace ActionRunner
 
                     if (queue.q.IsDirectory)
                     {
+                        isSingleActionRun = false;
                         // Only the top level of a queued folder is processed, and only the result
                         // for its last matching file decides whether the entry is completed.
                         string[] files = Directory.GetFiles(queue.q.OriginalPath, "*", SearchOption.TopDirectoryOnly);
@@ -716,46 +718,46 @@ namespace ActionRunner
         /// <summary>
         /// For folder entries imagePath overrides OriginalPath with the current file. In move mode
         /// the editor works on the staged copy in the queue folder rather than the original
-        /// location.
+        /// location. The queue row itself keeps its stored path.
         /// </summary>
         private bool RunAction(Queue queue, Button button, string imagePath)
         { 
             namingHelper= new NamingHelper();
 
-            if (imagePath != string.Empty) { queue.OriginalPath = imagePath; }
+            var originalPath = queue.OriginalPath;
+            if (imagePath != string.Empty) { originalPath = imagePath; }
             
-                var fileInfo = new FileInfo(queue.OriginalPath);
+                var fileInfo = new FileInfo(originalPath);
                 var fileExportName = namingHelper.GetExportName(fileInfo, textBox1.Text + "\\", button.Action,queue.IsDirectory);
                 if (!queue.IsCopy)
                 {
-                    queue.OriginalPath = queueDirectory + queue.QueueID + fileInfo.Extension;
+                    originalPath = queueDirectory + queue.QueueID + fileInfo.Extension;
                 }
                 // Auto-open and stop-step buttons first copy the source to the export name,
                 // overwriting any existing file.
                 if (button.IsAutoOpen || button.IsStopStep)
                 {
-                    File.Copy(queue.OriginalPath, fileExportName,true);
+                    File.Copy(originalPath, fileExportName,true);
                 }
-               return  psHelper.ProcessDocument(queue.OriginalPath, button.Action, button.ActionSet, fileExportName, queue.IsPSD, button.IsStopStep, button.IsAutoOpen);
+               return  psHelper.ProcessDocument(originalPath, button.Action, button.ActionSet, fileExportName, queue.IsPSD, button.IsStopStep, button.IsAutoOpen);
 
         }
 
         /// <summary>
-        /// Assumes the finished entry is at the head of the displayed list, which holds while the
-        /// list and the run share one order.
+        /// The finished entry is found in the displayed list by its QueueID, wherever it stands.
         /// </summary>
         private void CompleteQueue(Queue removeQueue)
         {
             var queues = listbox0.DataContext as QueueList;
 
-            queues.RemoveAt(0);
+            queues.Remove(queues.First(q => q.QueueID == removeQueue.QueueID));
             listbox0.DataContext = queues;
             var queue = actionRunnerEntities.Queues.Where(q => q.QueueID == removeQueue.QueueID).FirstOrDefault();
             File.Delete(queueDirectory + removeQueue.QueueID + "_thumb.jpg");
             // Move mode: the staged copy is removed. Copy mode leaves the source untouched.
             if (!queue.IsCopy)
             {
-                File.Delete(queue.OriginalPath);
+                File.Delete(queueDirectory + queue.QueueID + new FileInfo(queue.OriginalPath).Extension);
             }
             actionRunnerEntities.DeleteObject(queue);
             actionRunnerEntities.SaveChanges();
