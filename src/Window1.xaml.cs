@@ -197,8 +197,8 @@ namespace ActionRunner
         private void LoadTabs()
         {
             // Tab layout: index 0 is "<<", indexes 1 to 3 hold up to three action tabs, and ">>"
-            // follows them (index 4 with three). A count of 5 means the scrollers already exist and only the middle tabs are
-            // replaced.
+            // follows them (index 4 with three). A count of 5 means the scrollers already exist
+            // and only the middle tabs are replaced.
             int itemsLoaded = actionTabControl.Items.Count;
             int tabCount = 0;
             // With tab orders running 1 to 7, maxTabIndex is 5, so the last window shows orders 5,
