@@ -258,7 +258,7 @@ namespace ActionRunner
             Call(Photoshop, "Load", path);
         }
 
-        public Boolean ProcessDocument2(QueueItem item, String saveAs, Boolean saveAsPSD)
+        public Boolean ProcessDocument(QueueItem item, String saveAs, Boolean saveAsPSD)
         {
             Call(Photoshop, "Load", item.ImagePath);
             Object actionReference = ActionReference();

@@ -849,7 +849,7 @@ namespace ActionRunner
             }
         }
 
-        public void _Click(object sender, System.Windows.RoutedEventArgs e)
+        public void EditAction_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Index 0 is the "<<" scroller tab, not an action tab.
             if (allowEdit == true && actionTabControl.SelectedIndex!=0)
