@@ -67,16 +67,16 @@ namespace ActionRunner
 
         private void dataGrid_RowEditEnding(object sender, Microsoft.Windows.Controls.DataGridRowEditEndingEventArgs e)
         {
-            Tab newTab = (Tab)e.Row.Item;
+            Tab rowTab = (Tab)e.Row.Item;
             Tab tab = new Tab();
 
             // A row added through the grid has not been stored yet and has a TabID below 1.
-            if (newTab.TabID < 1)
+            if (rowTab.TabID < 1)
             {
 
                 tab.TabID = actionRunnerEntities.Tabs.NextId(i => i.TabID);
-                tab.Name = newTab.Name;
-                tab.IsActive = newTab.IsActive;
+                tab.Name = rowTab.Name;
+                tab.IsActive = rowTab.IsActive;
                 // The new tab is ordered by the grid's item count when it is committed.
                 tab.Order = dataGrid.Items.Count;
 
@@ -86,9 +86,9 @@ namespace ActionRunner
             else
             {
                 // First throws if no stored tab has this id.
-                tab = (from t in actionRunnerEntities.Tabs where t.TabID == newTab.TabID select t).First();
-                tab.Name = newTab.Name;
-                tab.IsActive = newTab.IsActive;
+                tab = (from t in actionRunnerEntities.Tabs where t.TabID == rowTab.TabID select t).First();
+                tab.Name = rowTab.Name;
+                tab.IsActive = rowTab.IsActive;
             }
 
             actionRunnerEntities.SaveChanges();

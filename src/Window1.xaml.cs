@@ -844,8 +844,8 @@ namespace ActionRunner
                 // throw.
                 var actionID = actionSelected.Remove(0, 6).Split('_');
                 var tabID = Convert.ToInt16(actionID[0]);
-                var actionOrdinance = Convert.ToInt16(actionID[1]);
-                return LoadActionItem( tabID,actionOrdinance);
+                var buttonOrderID = Convert.ToInt16(actionID[1]);
+                return LoadActionItem( tabID,buttonOrderID);
             }
         }
 
