@@ -123,7 +123,6 @@ namespace ActionRunner
         /// </summary>
         private bool AutoOpen(string path)
         {
-            Object actionReference = ActionReference();
             Call(Photoshop, "Open", path); 
 
             try
@@ -168,7 +167,7 @@ namespace ActionRunner
             Int32 actionSetIndex = 1;
             bool receiving = true;
 
-            Object actionDescriptor = ActionDescriptor(); 
+            Object actionDescriptor; 
             // The loop has no upper bound; it stops only when a lookup throws past the last set.
             while (receiving)
             { 
@@ -204,7 +203,7 @@ namespace ActionRunner
             List<String> actions = new List<String>();
             Int32 result = 0;
 
-            Object actionDescriptor = ActionDescriptor();
+            Object actionDescriptor;
             Object actionReference = ActionReference();
             PutIndex(actionReference, nameIndex);   
 
@@ -261,7 +260,6 @@ namespace ActionRunner
         public Boolean ProcessDocument(QueueItem item, String saveAs, Boolean saveAsPSD)
         {
             Call(Photoshop, "Load", item.ImagePath);
-            Object actionReference = ActionReference();
 
             // run action chosen by user
             try
@@ -314,7 +312,6 @@ namespace ActionRunner
         private Boolean ProcessDocument(string imagePath, string actionName, string actionSetName, string saveAs, Boolean saveAsPSD)
         {
             Call(Photoshop, "Load", imagePath);
-            Object actionReference = ActionReference();
 
             // run action chosen by user
             try
@@ -422,7 +419,6 @@ namespace ActionRunner
 
         private Boolean ProcessDocumentStopStep(string imagePath, string actionName, string actionSetName)
         {
-            Object actionReference = ActionReference();
 
             Call(Photoshop, "Open", imagePath);
 
