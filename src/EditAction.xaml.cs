@@ -34,7 +34,7 @@ namespace ActionRunner
                     ActionName = (string)ActionList.SelectedItem,
                     ActionSetName = (string)ActionSetList.SelectedItem
                 };
-                DragDrop.DoDragDrop(ActionList, new DataObject(actionItem.GetType(), actionItem), DragDropEffects.Copy);
+                DragDrop.DoDragDrop(ActionList, new DataObject(typeof(ActionItem), actionItem), DragDropEffects.Copy);
             }
         }
     }

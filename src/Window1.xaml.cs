@@ -304,7 +304,7 @@ namespace ActionRunner
         {
             // Every item starts with the default icon. It is replaced only when the button exists
             // and has an icon file.
-            BitmapImage tempImage = new BitmapImage(new Uri(this.actionIconDirectory + Settings.Default["DefaultImage"].ToString(), UriKind.RelativeOrAbsolute));
+            BitmapImage tempImage = new BitmapImage(new Uri(this.actionIconDirectory + Settings.Default.DefaultImage, UriKind.RelativeOrAbsolute));
             Button button = actionRunnerEntities.Buttons.Where(b => b.TabID == tabID && b.Order == buttonOrderID).FirstOrDefault();
            
             ActionItem actionItem = new ActionItem();
@@ -383,7 +383,7 @@ namespace ActionRunner
                     try
                     {
                         currentFile = imageArray.GetValue(i).ToString();
-                        var fileInfo = new FileInfo(imageArray.GetValue(i).ToString());
+                        var fileInfo = new FileInfo(currentFile);
                         // This is a substring test on one concatenated string, so a folder path
                         // with no extension also matches (the empty string is contained in any
                         // string) and is queued as a directory.
@@ -461,7 +461,7 @@ namespace ActionRunner
                                 new object[] { RangeBase.ValueProperty, System.Convert.ToDouble(i) });
                     // Background priority on the progress update lets pending rendering run before
                     // the next file is handled.
-                    this.ImageProgessText.Text = "Loading... " + String.Format("{0}", currentFile.Substring(currentFile.LastIndexOf("\\") + 1));
+                    this.ImageProgessText.Text = "Loading... " + currentFile.Substring(currentFile.LastIndexOf("\\") + 1);
                     ImageProgessText.Refresh();
                 }
                 LoadingGrid1.Visibility = Visibility.Hidden;
@@ -541,7 +541,7 @@ namespace ActionRunner
                 }
                 else
                 {
-                    qi.Image.UriSource = new Uri(this.actionIconDirectory + Settings.Default["DefaultImage"].ToString(), UriKind.RelativeOrAbsolute);
+                    qi.Image.UriSource = new Uri(this.actionIconDirectory + Settings.Default.DefaultImage, UriKind.RelativeOrAbsolute);
                 }
                 // OnLoad reads the whole file at EndInit, so the thumbnail file is not held open
                 // and can be deleted by CompleteQueue or Remove_Click.
@@ -779,7 +779,7 @@ namespace ActionRunner
             UpdateProgressBarDelegate updatePbDelegate = ImagesLoading.SetValue;
 
             // Continuously updating progress
-            this.ImageProgessText.Text="Proccessing..." + counter + " of " + count.ToString() + "\r\n" + imageName;
+            this.ImageProgessText.Text="Proccessing..." + counter + " of " + count + "\r\n" + imageName;
             ImageProgessText.Refresh();
 
             // Updating progress bar
@@ -935,14 +935,13 @@ namespace ActionRunner
         /// </summary>
         bool IsValidToRun()
         {
-            var isValid = false;
             if (!IsOutputSet())
             {
-                return isValid;
+                return false;
             }
             if (!IsQueueLoaded())
             {
-                return isValid;
+                return false;
             }
             return true;
         }
@@ -1054,7 +1053,7 @@ namespace ActionRunner
             // Relies on the image sitting in a StackPanel directly inside the ActionControl.
             var ac = (ActionControl)((StackPanel)((Image)sender).Parent).Parent;
             var imageArray = (Array)e.Data.GetData(System.Windows.DataFormats.FileDrop);
-            var actionItem = (ActionItem)e.Data.GetData(new ActionItem().GetType());
+            var actionItem = (ActionItem)e.Data.GetData(typeof(ActionItem));
 
             // In edit mode a dropped action item is assigned to the button and dropped files set
             // its icon. Otherwise the files are queued.
