@@ -199,13 +199,13 @@ namespace ActionRunner
         {
             // Converts the zero-based list position to the one-based set index; an unknown name
             // gives 0.
-            Int32 nameIndex = GetActionSetIndex(setName) + 1; 
+            Int32 setIndex = GetActionSetIndex(setName) + 1; 
             List<String> actions = new List<String>();
-            Int32 result = 0;
+            Int32 actionCount = 0;
 
             Object actionDescriptor;
             Object actionReference = ActionReference();
-            PutIndex(actionReference, nameIndex);   
+            PutIndex(actionReference, setIndex);   
 
             try
             {
@@ -219,17 +219,17 @@ namespace ActionRunner
             // Without the name key, the child count stays 0 and an empty list is returned.
             if (HasKey(actionDescriptor))
             {
-                result = (Int32)GetProperty(actionDescriptor, GetInteger, gKeyNumberOfChildren);
+                actionCount = (Int32)GetProperty(actionDescriptor, GetInteger, gKeyNumberOfChildren);
             }
 
             // Exceptions inside this loop are not caught and reach the caller.
-            for (int i = 1; i <= result; i++)
+            for (int i = 1; i <= actionCount; i++)
             {
                 Object nestedActionReference = ActionReference();
                 // The action's index goes in before its set's index, so the reference addresses
                 // action i within that set.
                 Call(nestedActionReference, "PutIndex", gClassAction, i);
-                PutIndex(nestedActionReference, nameIndex);
+                PutIndex(nestedActionReference, setIndex);
                 actionDescriptor = Call(Photoshop, "ExecuteActionGet", nestedActionReference);
                 actions.Add(GetString(actionDescriptor));
             }
