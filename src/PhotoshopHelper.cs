@@ -419,7 +419,6 @@ namespace ActionRunner
 
         private Boolean ProcessDocumentStopStep(string imagePath, string actionName, string actionSetName)
         {
-
             Call(Photoshop, "Open", imagePath);
 
             // run action chosen by user
